@@ -101,7 +101,7 @@ namespace IAmClanka
                 m_prefab = prefabDodge
             };
             
-            Harmony.CreateAndPatchAll(exe);
+            new Harmony("ZensaTo.IAmClanka").PatchAll(exe);
         }
         
 
@@ -249,6 +249,7 @@ namespace IAmClanka
                 __instance.m_prefabs.Add(prefabDodge);
                 __instance.m_prefabs.Add(prefabLand);
                 __instance.m_prefabs.Add(prefabBootStep);
+                __instance.m_prefabs.Add(prefabBootRun);
             }
         }
 

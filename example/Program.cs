@@ -16,12 +16,9 @@ public static class Host
 
     public static void Main(string[] args)
     {
-        Wake<ChaosClanka>(loaded => { });
-
-        AudioMixer mixer = new AudioMixer();
-        new AudioMixerGroup(mixer, "Master/Effects/SFX");
-        Wake<AudioMan>(audioMan => audioMan.m_ambientMixer = new AudioMixerGroup(mixer, "Master/Ambient"));
-        Console.WriteLine("ZNetScene prefabs: " + string.Join(", ", Wake<ZNetScene>(scene => { }).m_prefabs.Select(prefab => prefab.name)));
+        Wake<ChaosClanka>();
+        WakeAudioMan();
+        Console.WriteLine("ZNetScene prefabs: " + string.Join(", ", Wake<ZNetScene>().m_prefabs.Select(prefab => prefab.name)));
         foreach (GameObject sound in PluginSounds)
         {
             Console.WriteLine($"{sound.name} plays on {sound.GetComponent<AudioSource>().outputAudioMixerGroup?.name ?? "no group"}");
@@ -39,13 +36,22 @@ public static class Host
     }
 
     // Unity wakes a component after the scene has set its fields.
-    public static T Wake<T>(Action<T> setFields) where T : Component, new()
+    public static T Wake<T>(Action<T> setFields = null) where T : Component, new()
     {
         GameObject gameObject = new GameObject(typeof(T).Name);
         T component = gameObject.AddComponent<T>();
-        setFields(component);
+        setFields?.Invoke(component);
         gameObject.SendMessage("Awake");
         return component;
+    }
+
+    // Valheim's AudioMan plays ambience on one group of the mixer that also holds the SFX group; returns that SFX group.
+    public static AudioMixerGroup WakeAudioMan()
+    {
+        AudioMixer mixer = new AudioMixer();
+        AudioMixerGroup sfx = new AudioMixerGroup(mixer, "Master/Effects/SFX");
+        Wake<AudioMan>(audioMan => audioMan.m_ambientMixer = new AudioMixerGroup(mixer, "Master/Ambient"));
+        return sfx;
     }
 
     public static Player SpawnPlayer()

@@ -18,7 +18,7 @@ public class PluginStart
         ConfigFile = Path.Combine(Paths.ConfigPath, "ZensaTo.IAmClanka.cfg");
         Directory.CreateDirectory(Paths.ConfigPath);
         File.WriteAllText(ConfigFile, "[General]\n# edited\nClankyPrefabList = knightchest,  customlegs \n");
-        Host.Wake<ChaosClanka>(plugin => { });
+        Host.Wake<ChaosClanka>();
     }
 }
 
@@ -90,15 +90,13 @@ public class ClankaTests : IClassFixture<PluginStart>
     [Fact]
     public void NetSceneRegistersEverySound()
     {
-        Assert.Equal(Host.PluginSounds, Host.Wake<ZNetScene>(scene => { }).m_prefabs);
+        Assert.Equal(Host.PluginSounds, Host.Wake<ZNetScene>().m_prefabs);
     }
 
     [Fact]
     public void EverySoundPlaysOnTheSfxGroup()
     {
-        AudioMixer mixer = new AudioMixer();
-        AudioMixerGroup sfx = new AudioMixerGroup(mixer, "Master/Effects/SFX");
-        Host.Wake<AudioMan>(audioMan => audioMan.m_ambientMixer = new AudioMixerGroup(mixer, "Master/Ambient"));
+        AudioMixerGroup sfx = Host.WakeAudioMan();
         Assert.All(Host.PluginSounds, sound => Assert.Same(sfx, sound.GetComponent<AudioSource>().outputAudioMixerGroup));
     }
 

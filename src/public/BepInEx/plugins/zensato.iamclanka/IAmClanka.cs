@@ -110,75 +110,75 @@ namespace IAmClanka
         {
             private static void MakePlayerClanky(Player player)
             {
-                FootStep fatass = player.GetComponent<FootStep>();
-                if (fatass != null && player.m_jumpEffects != null && player.m_dodgeEffects != null)
+                FootStep footStep = player.GetComponent<FootStep>();
+                if (footStep != null && player.m_jumpEffects != null && player.m_dodgeEffects != null)
                 {
-                    foreach (FootStep.StepEffect effect in fatass.m_effects)
+                    foreach (FootStep.StepEffect effect in footStep.m_effects)
                     {
-                        HashSet<GameObject> fatToes = new HashSet<GameObject>(effect.m_effectPrefabs);
+                        HashSet<GameObject> stepPrefabs = new HashSet<GameObject>(effect.m_effectPrefabs);
 
                         bool changed = false;
                         switch (effect.m_motionType)
                         {
                             case FootStep.MotionType.Land:
-                                changed = fatToes.Add(prefabLand) | fatToes.Add(prefabBootRun);
+                                changed = stepPrefabs.Add(prefabLand) | stepPrefabs.Add(prefabBootRun);
                                 break;
                             case FootStep.MotionType.Run:
                             case FootStep.MotionType.Climbing:
-                                changed = fatToes.Add(prefabRun) | fatToes.Add(prefabBootRun);
+                                changed = stepPrefabs.Add(prefabRun) | stepPrefabs.Add(prefabBootRun);
                                 break;
                             default:
-                                changed = fatToes.Add(prefabStep) | fatToes.Add(prefabBootStep);
+                                changed = stepPrefabs.Add(prefabStep) | stepPrefabs.Add(prefabBootStep);
                                 break;
                         }
 
-                        if (changed) effect.m_effectPrefabs = fatToes.ToArray();
+                        if (changed) effect.m_effectPrefabs = stepPrefabs.ToArray();
                     }
 
-                    var JUNCTION = new HashSet<EffectList.EffectData>(player.m_jumpEffects.m_effectPrefabs);
-                    var fuckYouDicctet = JUNCTION.Add(jumpData);
-                    var THE_JUCTION = new HashSet<EffectList.EffectData>(player.m_dodgeEffects.m_effectPrefabs);
-                    var HEE_HEE_SLIP_DODGE = THE_JUCTION.Add(dodgeData);
+                    var jumpEffects = new HashSet<EffectList.EffectData>(player.m_jumpEffects.m_effectPrefabs);
+                    var jumpChanged = jumpEffects.Add(jumpData);
+                    var dodgeEffects = new HashSet<EffectList.EffectData>(player.m_dodgeEffects.m_effectPrefabs);
+                    var dodgeChanged = dodgeEffects.Add(dodgeData);
 
-                    if (fuckYouDicctet) player.m_jumpEffects.m_effectPrefabs = JUNCTION.ToArray();
-                    if (HEE_HEE_SLIP_DODGE) player.m_dodgeEffects.m_effectPrefabs = THE_JUCTION.ToArray();
+                    if (jumpChanged) player.m_jumpEffects.m_effectPrefabs = jumpEffects.ToArray();
+                    if (dodgeChanged) player.m_dodgeEffects.m_effectPrefabs = dodgeEffects.ToArray();
                 }
             }
 
             private static void UnclankPlayer(Player player)
             {
-                FootStep fatass = player.GetComponent<FootStep>();
-                if (fatass != null && player.m_jumpEffects != null && player.m_dodgeEffects != null)
+                FootStep footStep = player.GetComponent<FootStep>();
+                if (footStep != null && player.m_jumpEffects != null && player.m_dodgeEffects != null)
                 {
-                    foreach (FootStep.StepEffect effect in fatass.m_effects)
+                    foreach (FootStep.StepEffect effect in footStep.m_effects)
                     {
-                        HashSet<GameObject> fatToes = new HashSet<GameObject>(effect.m_effectPrefabs);
+                        HashSet<GameObject> stepPrefabs = new HashSet<GameObject>(effect.m_effectPrefabs);
 
                         bool changed = false;
                         switch (effect.m_motionType)
                         {
                             case FootStep.MotionType.Land:
-                                changed = fatToes.Remove(prefabLand) | fatToes.Remove(prefabBootRun);
+                                changed = stepPrefabs.Remove(prefabLand) | stepPrefabs.Remove(prefabBootRun);
                                 break;
                             case FootStep.MotionType.Run:
                             case FootStep.MotionType.Climbing:
-                                changed = fatToes.Remove(prefabRun) | fatToes.Remove(prefabBootRun);
+                                changed = stepPrefabs.Remove(prefabRun) | stepPrefabs.Remove(prefabBootRun);
                                 break;
                             default:
-                                changed = fatToes.Remove(prefabStep) | fatToes.Remove(prefabBootStep);
+                                changed = stepPrefabs.Remove(prefabStep) | stepPrefabs.Remove(prefabBootStep);
                                 break;
                         }
 
-                        if (changed) effect.m_effectPrefabs = fatToes.ToArray();
+                        if (changed) effect.m_effectPrefabs = stepPrefabs.ToArray();
                     }
 
-                    var JUNCTION = new HashSet<EffectList.EffectData>(player.m_jumpEffects.m_effectPrefabs);
-                    var fuckYouDicctet = JUNCTION.Remove(jumpData);
-                    var THE_JUCTION = new HashSet<EffectList.EffectData>(player.m_dodgeEffects.m_effectPrefabs);
-                    var HEE_HEE_SLIP_DODGE = THE_JUCTION.Remove(dodgeData);
+                    var jumpEffects = new HashSet<EffectList.EffectData>(player.m_jumpEffects.m_effectPrefabs);
+                    var jumpChanged = jumpEffects.Remove(jumpData);
+                    var dodgeEffects = new HashSet<EffectList.EffectData>(player.m_dodgeEffects.m_effectPrefabs);
+                    var dodgeChanged = dodgeEffects.Remove(dodgeData);
 
-                    if (fuckYouDicctet) player.m_jumpEffects.m_effectPrefabs = JUNCTION.ToArray();
-                    if (HEE_HEE_SLIP_DODGE) player.m_dodgeEffects.m_effectPrefabs = THE_JUCTION.ToArray();
+                    if (jumpChanged) player.m_jumpEffects.m_effectPrefabs = jumpEffects.ToArray();
+                    if (dodgeChanged) player.m_dodgeEffects.m_effectPrefabs = dodgeEffects.ToArray();
                 }
             }
 

@@ -40,11 +40,11 @@ namespace IAmClanka
         private const string T3Chest = "ChaosPlateArmorBody";
         private const string T4Chest = "EliteChaosPlateArmor";
 
-        private const string T0CUNTLegs = "T0ChaosPlateLegs";
-        private const string T1CUNTLegs = "T1ChaosPlateLegs";
-        private const string T2CUNTLegs = "T2ChaosPlateLegs";
-        private const string T3CUNTLegs = "ChaosPlateLegs";
-        private const string T4CUNTLegs = "EliteChaosPlateLegs";
+        private const string T0Legs = "T0ChaosPlateLegs";
+        private const string T1Legs = "T1ChaosPlateLegs";
+        private const string T2Legs = "T2ChaosPlateLegs";
+        private const string T3Legs = "ChaosPlateLegs";
+        private const string T4Legs = "EliteChaosPlateLegs";
 
         // Awake is called when your plugin is created. Use this to set up your mod.
         void Awake()
@@ -75,11 +75,11 @@ namespace IAmClanka
             antiClankyPrefabNames.Add(t2Code);
             antiClankyPrefabNames.Add(t3Code);
             antiClankyPrefabNames.Add(t4Code);
-            antiClankyPrefabNames.Add(T0CUNTLegs.GetStableHashCode());
-            antiClankyPrefabNames.Add(T1CUNTLegs.GetStableHashCode());
-            antiClankyPrefabNames.Add(T2CUNTLegs.GetStableHashCode());
-            antiClankyPrefabNames.Add(T3CUNTLegs.GetStableHashCode());
-            antiClankyPrefabNames.Add(T4CUNTLegs.GetStableHashCode());
+            antiClankyPrefabNames.Add(T0Legs.GetStableHashCode());
+            antiClankyPrefabNames.Add(T1Legs.GetStableHashCode());
+            antiClankyPrefabNames.Add(T2Legs.GetStableHashCode());
+            antiClankyPrefabNames.Add(T3Legs.GetStableHashCode());
+            antiClankyPrefabNames.Add(T4Legs.GetStableHashCode());
 
             prefabStep = assetBundle.LoadAsset<GameObject>("sfx_galdania_footstepClank");
             prefabRun = assetBundle.LoadAsset<GameObject>("sfx_galdania_footstepClank2");

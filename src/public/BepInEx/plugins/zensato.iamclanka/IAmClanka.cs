@@ -106,7 +106,7 @@ namespace IAmClanka
         
 
         [HarmonyPatch]
-        public static class VineBoom
+        public static class VisEquipmentPatch
         {
             private static void MakePlayerClanky(Player player)
             {

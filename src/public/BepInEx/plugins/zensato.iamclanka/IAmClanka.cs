@@ -66,15 +66,11 @@ namespace IAmClanka
                 clankyPrefabNames.Add(prefab.Trim().GetStableHashCode());
             }
             
-            int t1Code = T1Chest.GetStableHashCode();
-            int t2Code = T2Chest.GetStableHashCode();
-            int t3Code = T3Chest.GetStableHashCode();
-            int t4Code = T4Chest.GetStableHashCode();
             antiClankyPrefabNames.Add(T0Chest.GetStableHashCode());
-            antiClankyPrefabNames.Add(t1Code);
-            antiClankyPrefabNames.Add(t2Code);
-            antiClankyPrefabNames.Add(t3Code);
-            antiClankyPrefabNames.Add(t4Code);
+            antiClankyPrefabNames.Add(T1Chest.GetStableHashCode());
+            antiClankyPrefabNames.Add(T2Chest.GetStableHashCode());
+            antiClankyPrefabNames.Add(T3Chest.GetStableHashCode());
+            antiClankyPrefabNames.Add(T4Chest.GetStableHashCode());
             antiClankyPrefabNames.Add(T0Legs.GetStableHashCode());
             antiClankyPrefabNames.Add(T1Legs.GetStableHashCode());
             antiClankyPrefabNames.Add(T2Legs.GetStableHashCode());

@@ -62,10 +62,6 @@ namespace UnityEngine
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
     }
 
-    public static class Debug
-    {
-    }
-
     public class AssetBundle : Object
     {
         private readonly HashSet<string> m_assetNames = new HashSet<string>();
